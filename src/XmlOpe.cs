@@ -97,8 +97,7 @@ namespace KanjiConceptorC
         }
 
         /// <summary>
-        /// Searches for every kanji in k and highlights the first hit. A kanji repeated in k is
-        /// searched again, so its nodes are added twice.
+        /// Searches each distinct kanji in k once and highlights the first hit.
         /// </summary>
         public void selectTree(String k,int num)
         {
@@ -120,7 +119,7 @@ namespace KanjiConceptorC
             for (int i = 0; i < ka.Length; i++){
                 char c = ka[i];
                 //漢字の範囲に含まれるとき、検索する
-                if (c >= 0x4e00 && c <= 0x9fbb)
+                if (c >= 0x4e00 && c <= 0x9fbb && k.IndexOf(c) == i)
                 {
                     selectTree("" + c);
                 }
