@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
-using System.Drawing;
 using System.IO;
 using System.Text;
 using System.Windows.Forms;
@@ -280,11 +279,6 @@ namespace KanjiConceptorC {
 
 		private void searchButton_Click(object sender, EventArgs e) {
 			if (bkWorker.IsBusy) return;
-			if (checkBoxToFile.Checked) {
-				if (!showDialog( saveFileDialog1 )) return;
-				resultWriter = new StreamWriter( saveFileDialog1.FileName, false, Encoding.GetEncoding( comboBoxEncode.Text ) );
-				wcat.setStreamWriter( resultWriter );
-			}
 			wcat.setToFileFlag( checkBoxToFile.Checked );
 			wcat.setResultNoFlag( checkBoxResultNo.Checked );
 			wcat.setStatisticsFlag( checkBoxStatistics.Checked );
@@ -293,6 +287,11 @@ namespace KanjiConceptorC {
 			wcat.setCharNumLimits( Convert.ToInt32( textBoxCharLimit.Text ) );
 			minValue = Convert.ToDouble( textBoxMin.Text );
 			maxValue = Convert.ToDouble( textBoxMax.Text );
+			if (checkBoxToFile.Checked) {
+				if (!showDialog( saveFileDialog1 )) return;
+				resultWriter = new StreamWriter( saveFileDialog1.FileName, false, Encoding.GetEncoding( comboBoxEncode.Text ) );
+				wcat.setStreamWriter( resultWriter );
+			}
 			progressBar1.Value = 0;
 			bkWorker.RunWorkerAsync( tbox.Text );
 		}

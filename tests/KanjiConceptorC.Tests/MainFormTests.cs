@@ -43,13 +43,8 @@ namespace KanjiConceptorC.Tests {
 			return f;
 		}
 
-		private static void click(ToolStripItem item) {
-			item.PerformClick();
-			wait( item.Owner.FindForm() as MainForm );
-		}
-
 		private static void wait(MainForm f) {
-			while (f != null && f.bkWorker.IsBusy) {
+			while (f.bkWorker.IsBusy) {
 				Application.DoEvents();
 				Thread.Sleep( 5 );
 			}
@@ -111,11 +106,11 @@ namespace KanjiConceptorC.Tests {
 			f.comboBoxEncode.SelectedIndex = 2;
 			f.textBoxMin.Text = "0.25";
 			f.answer = dlg => ((FontDialog)dlg).Font = new Font( "IPAGothic", 14F, FontStyle.Bold );
-			click( f.fontMenuItem );
+			f.fontMenuItem.PerformClick();
 			f.answer = dlg => ((ColorDialog)dlg).Color = Color.FromArgb( 10, 20, 30 );
-			click( f.backColorMenuItem );
+			f.backColorMenuItem.PerformClick();
 			f.answer = dlg => ((ColorDialog)dlg).Color = Color.FromArgb( 200, 210, 220 );
-			click( f.foreColorMenuItem );
+			f.foreColorMenuItem.PerformClick();
 			f.Close();
 
 			TestForm g = start();
@@ -244,7 +239,7 @@ namespace KanjiConceptorC.Tests {
 			f.tbox12.Text = "山川\t1.000\r\n";
 			f.comboBoxEncode.SelectedIndex = 1;
 			f.answer = dlg => ((FileDialog)dlg).FileName = outPath;
-			click( f.saveMenuItem );
+			f.saveMenuItem.PerformClick();
 			Assert.Equal( "山川\t1.000\r\n", File.ReadAllText( outPath, Encoding.GetEncoding( "Shift_JIS" ) ) );
 			f.Close();
 		}
