@@ -63,7 +63,7 @@ namespace KanjiConceptorC {
 
 		/// <summary>
 		/// Term frequency is each group's count over the entry's total; an entry with no counted
-		/// kanji has sum 0, giving NaN.
+		/// kanji keeps all zeros.
 		/// </summary>
 		public void setTFValueToArray(List<WordsObject> list){
 			for (int i=0; i<list.Count; i++) {
@@ -72,6 +72,7 @@ namespace KanjiConceptorC {
 				for (int j=0; j<wo.gaiAry.Length; j++) {
 					sum += wo.gaiAry[ j ];
 				}
+				if (sum == 0) continue;
 				for (int j=0; j<wo.gaiAry.Length; j++) {
 					wo.tfIDFs[ j ] = (double)( wo.gaiAry[ j ] ) / (double)sum;
 				}

@@ -225,8 +225,8 @@ namespace KanjiConceptorC
 
         /// <summary>
         /// Cancellation is checked here and again for each dictionary entry in
-        /// searchWordsByCosSimilarity. It sets dwEventArgs.Cancel so the worker ends as cancelled,
-        /// not completed.
+        /// searchWordsByCosSimilarity, after which no further item is searched. It sets
+        /// dwEventArgs.Cancel so the worker ends as cancelled, not completed.
         /// </summary>
         public void setWordsObjectFromTextBox(string tstr,int cside,double minv,double maxv)
         {
@@ -265,6 +265,7 @@ namespace KanjiConceptorC
             foreach (WordsObject b in woList)
             {
                 searchWordsByCosSimilarity(b,minv,maxv,0);
+                if (dwEventArgs.Cancel) return;
                 // Percent is taken before incrementing, so it runs from 0 up to just under 100.
                 // For example, 4 items report 0, 25, 50, 75.
                 int var = (int)(((float)wordsCount / (float)woList.Count) * 100.0f);
@@ -277,6 +278,7 @@ namespace KanjiConceptorC
             foreach (WordsObject b in compareList)
             {
                 searchWordsByCosSimilarity(b,minv,maxv,1);
+                if (dwEventArgs.Cancel) return;
                 int var = (int)(((float)wordsCount / (float)compareList.Count) * 100.0f);
                 worker.ReportProgress(var);
                 wordsCount++;

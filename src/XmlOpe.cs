@@ -202,14 +202,9 @@ namespace KanjiConceptorC
                         string attValue = nd1.Attributes[attName].InnerText;
                     }
                 }
-                else
-                {
-                    tnode1 = new TreeNode(nd1.Name);
-                }
+                tnode1 = new TreeNode(nd1.Name);
                 this.showTree(nd1.ChildNodes,0, tnode1);
             }
-            // Only a root without attributes creates tnode1. A root with attributes leaves it
-            // null, and the child loop below would then dereference it.
             treev.Nodes.Add(tnode1);
             treev.ExpandAll();
         }

@@ -96,6 +96,11 @@ namespace KanjiConceptorC.Tests {
 			Assert.Equal( 1, kg.hinshiNum );
 			Assert.Equal( "移動", f.xope.getGainenList()[ kg.gainenNum ] );
 			f.Close();
+			//属性の付いたルートも読む
+			File.WriteAllText( "ClassifiedKanji.xml", "<kanji ver=\"1\"><h name=\"名詞\"><g name=\"自然\"><k>山,川</k></g></h></kanji>" );
+			TestForm g = start();
+			Assert.Equal( "k:山,川", g.treeView1.Nodes[ 0 ].Nodes[ 0 ].Nodes[ 0 ].Nodes[ 0 ].Text );
+			g.Close();
 		}
 
 		[Fact]
@@ -214,6 +219,11 @@ namespace KanjiConceptorC.Tests {
 				+ "やま\t山林\t類似値\r\n山川\t1.000\r\n"
 				+ "ひ\t火\t類似値\r\n山川\t0.303\r\n"
 				+ "TF_IDFは画面からは比較できません。\r\n", f.tbox12.Text );
+			//左列の「やま」には漢字が無く、重みは全て0のまま
+			f.radioCompL.Checked = true;
+			f.compMenuItem.PerformClick();
+			wait( f );
+			Assert.Equal( new double[ 10 ], f.tope.getCompareList()[ 0 ].tfIDFs );
 			f.Close();
 		}
 
