@@ -65,10 +65,10 @@ namespace KanjiConceptorC {
 
 			xope.setTreeView( treeView1 );
 			tope.setBackgroundWorker( bkWorker );
-			tope.setKanjiGroupList( xope.getKajiGroupList() );
+			tope.setKanjiGroupList( xope.getKanjiGroupList() );
 			wcat.setTextOpe( tope );
 			wcat.setBackgroundWorker( bkWorker );
-			wcat.setKanjiGroupList( xope.getKajiGroupList() );
+			wcat.setKanjiGroupList( xope.getKanjiGroupList() );
 			wcat.setHinshiList( xope.getHinshiList() );
 			wcat.setGainenList( xope.getGainenList() );
 			wcat.setWordsList( tope.getWordsList() );
@@ -205,8 +205,8 @@ namespace KanjiConceptorC {
 			mainForm.tbox12.AppendText( str );
 		}
 
-		public List<KanjiGroup> getKajiGroupList() {
-			return xope.getKajiGroupList();
+		public List<KanjiGroup> getKanjiGroupList() {
+			return xope.getKanjiGroupList();
 		}
 		public List<string> getHinshiList() {
 			return xope.getHinshiList();

@@ -42,14 +42,14 @@ namespace KanjiConceptorC {
 		}
 
 		public double[] calcIDF(List<WordsObject> list){
-			int[] df = new int[ mform.getKajiGroupList().Count ];
+			int[] df = new int[ mform.getKanjiGroupList().Count ];
 			for (int i=0; i<list.Count; i++) {
 				WordsObject wo = list[ i ];
 				for (int j=0; j<wo.gaiAry.Length; j++) {
 					if (wo.gaiAry[ j ] != 0) df[ j ] += 1;
 				}
 			}
-			double[] idf = new double[ mform.getKajiGroupList().Count ];
+			double[] idf = new double[ mform.getKanjiGroupList().Count ];
 			for (int j=0; j<df.Length; j++) {
 				double pp = df[ j ];
 				if (pp != 0) {
@@ -174,10 +174,10 @@ namespace KanjiConceptorC {
 			mform.setCheckSide( wo, type );
 			mform.setWordsSide( wo, words);
 			wo.setHinshiArray( mform.getHinshiList().Count );
-			wo.setGainenArray( mform.getKajiGroupList().Count );
+			wo.setGainenArray( mform.getKanjiGroupList().Count );
 			// Both per-group arrays are sized from the kanji group count, and calcIDF indexes them
 			// against an array of that same length.
-			wo.setTF_IDFArray( mform.getKajiGroupList().Count );
+			wo.setTF_IDFArray( mform.getKanjiGroupList().Count );
 			list.Add( wo );
 		}
 

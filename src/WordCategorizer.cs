@@ -437,7 +437,7 @@ namespace KanjiConceptorC
                
                 wordObj.setHinshiArray(this.hinList.Count);
                 wordObj.setGainenArray(this.kanGrpList.Count);
-                wordObj.setTF_IDFArray(mform.getKajiGroupList().Count);
+                wordObj.setTF_IDFArray(mform.getKanjiGroupList().Count);
                 this.woList.Add(wordObj);
             }
         }

@@ -295,7 +295,7 @@ namespace KanjiConceptorC
             return gaiList;
         }
 
-        public List<KanjiGroup> getKajiGroupList()
+        public List<KanjiGroup> getKanjiGroupList()
         {
             return kanGrpList;
         }

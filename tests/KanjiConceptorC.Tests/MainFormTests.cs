@@ -91,7 +91,7 @@ namespace KanjiConceptorC.Tests {
 			Assert.Equal( "k:暑,寒,温,冷,熱,火", root.Nodes[ 2 ].Nodes[ 2 ].Nodes[ 0 ].Text );
 			Assert.Equal( new string[] { "名詞", "動詞", "形容詞" }, f.getHinshiList() );
 			Assert.Equal( 10, f.xope.getGainenList().Count );
-			KanjiGroup kg = f.getKajiGroupList()[ 4 ];
+			KanjiGroup kg = f.getKanjiGroupList()[ 4 ];
 			Assert.Equal( "行,来,走,歩,帰,出,入,足", kg.kanjicsv );
 			Assert.Equal( 1, kg.hinshiNum );
 			Assert.Equal( "移動", f.xope.getGainenList()[ kg.gainenNum ] );
@@ -140,7 +140,7 @@ namespace KanjiConceptorC.Tests {
 			File.WriteAllText( "ClassifiedKanji.xml", "<kanji><k>山,川</k><h name=\"名詞\"><g name=\"自然\"><k>木</k></g></h></kanji>" );
 			TestForm f = start();
 			Assert.Equal( "山,川: hタグ読込エラー!", lastLine( f ) );
-			Assert.Empty( f.getKajiGroupList() );
+			Assert.Empty( f.getKanjiGroupList() );
 			f.Close();
 		}
 
