@@ -148,7 +148,7 @@ namespace KanjiConceptorC {
 
 		private void readWordsFile(string[] strs, List<WordsObject> list, int type) {
 			// Each entry is a file path and an encoding name.
-			string[] lines = getLines2( strs[0], strs[1] );
+			string[] lines = getLines( strs[0], strs[1] );
 			// Ids count only non-empty lines, so they stay consecutive when blank lines are
 			// skipped.
 			int cid = 0;
@@ -191,7 +191,7 @@ namespace KanjiConceptorC {
 			fs.Close();
 		}
 
-		public String[] getLines2(String fname, String encodStr){
+		public String[] getLines(String fname, String encodStr){
 			StreamReader sr = new StreamReader(fname, Encoding.GetEncoding( encodStr ));
 			List<string> lst = new List<string>();
 			// Peek returns -1 at end of stream; ReadLine strips the line ending.

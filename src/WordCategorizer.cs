@@ -318,7 +318,7 @@ namespace KanjiConceptorC
 
                 double cosv = 0;
                 if (tf_idfFlag == true) {
-                    cosv = calcCosSimilarity2(cobj.tfIDFs, b.tfIDFs);
+                    cosv = calcCosSimilarity(cobj.tfIDFs, b.tfIDFs);
                 }
                 else {
                     cosv = calcCosSimilarity(cobj.gaiAry, b.gaiAry);
@@ -371,7 +371,7 @@ namespace KanjiConceptorC
         /// Cosine of two TF-IDF vectors: dot product / (|a|·|b|). Both arrays must have the same
         /// length; a shorter aary throws. An all-zero vector divides 0 by 0 and gives NaN.
         /// </summary>
-        private double calcCosSimilarity2(double[] aary,double[] bary)
+        private double calcCosSimilarity(double[] aary,double[] bary)
         {
             double abnum = 0;
             for (int i = 0; i < bary.Length; i++)
