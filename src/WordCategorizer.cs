@@ -168,8 +168,8 @@ namespace KanjiConceptorC
             return sb.ToString();
         }
 
-        //gBufferに特徴克明記属性を書き込む
-        private void addStaticInfo(WordsObject wobj)
+        //gBufferに統計情報(漢字の概念・品詞と度数)を書き込む
+        private void addStatisticsInfo(WordsObject wobj)
         {
             int[] gaiAry = wobj.gaiAry;
             StringBuilder sb = new StringBuilder();
@@ -268,8 +268,8 @@ namespace KanjiConceptorC
                 if (dwEventArgs.Cancel) return;
                 // Percent is taken before incrementing, so it runs from 0 up to just under 100.
                 // For example, 4 items report 0, 25, 50, 75.
-                int var = (int)(((float)wordsCount / (float)woList.Count) * 100.0f);
-                worker.ReportProgress(var);
+                int percent = (int)(((float)wordsCount / (float)woList.Count) * 100.0f);
+                worker.ReportProgress(percent);
                 wordsCount++;
             }
 
@@ -279,8 +279,8 @@ namespace KanjiConceptorC
             {
                 searchWordsByCosSimilarity(b,minv,maxv,1);
                 if (dwEventArgs.Cancel) return;
-                int var = (int)(((float)wordsCount / (float)compareList.Count) * 100.0f);
-                worker.ReportProgress(var);
+                int percent = (int)(((float)wordsCount / (float)compareList.Count) * 100.0f);
+                worker.ReportProgress(percent);
                 wordsCount++;
             }
             if (woList.Count != 0 && tf_idfFlag == true)
@@ -300,7 +300,7 @@ namespace KanjiConceptorC
 
             //検索結果用ヘッダーを出力する。
             addToGBuffer(cobj,"類似値\r\n");
-            if(statisticsFlag == true)addStaticInfo(cobj);
+            if(statisticsFlag == true)addStatisticsInfo(cobj);
             //取得して 語句の漢字を取得し、それら漢字を
             string wordones = "";
             if (cobj.checkSide == 0) wordones = cobj.wordsR;
@@ -337,7 +337,7 @@ namespace KanjiConceptorC
                     // Printed with three decimals; for example, 0.70710678 becomes "0.707".
                     string ss = string.Format("{0:0.000}", cosv);
                     addToGBuffer(b, ss+"\r\n");
-                    if (statisticsFlag == true) addStaticInfo(b);
+                    if (statisticsFlag == true) addStatisticsInfo(b);
                 }
             }
         }

@@ -214,7 +214,7 @@ namespace KanjiConceptorC
         /// concept name. A node without attributes becomes a KanjiGroup tied to the latest h and g
         /// seen, so XML order decides the grouping.
         /// </summary>
-        private void showTree(XmlNodeList nlist,int tn,TreeNode tnode)
+        private void showTree(XmlNodeList nlist,int depth,TreeNode tnode)
         {
             foreach (XmlNode nd2 in nlist)
             {
@@ -275,8 +275,8 @@ namespace KanjiConceptorC
                 }
                 
                 //子ノードがあれば再起呼出して、グラフィックスに表示する
-                this.showTree(nd2.ChildNodes,++tn,tnode2);
-                tn--;
+                this.showTree(nd2.ChildNodes,++depth,tnode2);
+                depth--;
             }
         }
 
