@@ -16,10 +16,8 @@ namespace KanjiConceptorC {
 		public PropertyOpe(){ }
 
 		public void readPropertyInfo(TabPage tbpg, TextBox tbox, TextBox tbox12, TreeView tview){
-			bool b1 = false;
 			String[] strLines;
-			b1 = File.Exists(propPath);
-			if(!b1){
+			if(!File.Exists(propPath)){
 				MessageBox.Show("初期値設定ファイルが在りません。","読込エラー");
 				return;
 			}
@@ -63,8 +61,7 @@ namespace KanjiConceptorC {
 		}
 
 		private int[] getRGBIntValue(string r, string g, string b){
-			int[] rgbValues = new int[]	{Convert.ToInt32(r),Convert.ToInt32(g),Convert.ToInt32(b)};
-			return rgbValues;
+			return new int[] {Convert.ToInt32(r),Convert.ToInt32(g),Convert.ToInt32(b)};
 		}
 
 		private void setValuesToComponents(string[] words, TabPage tbpg){
@@ -120,8 +117,7 @@ namespace KanjiConceptorC {
 		}
 
 		private String[] getLines(String fname){
-			String[] ret = File.ReadAllLines( fname );
-			return ret;
+			return File.ReadAllLines( fname );
 		}
 
 		public void savePropertyInfo(TabPage tbpg, TextBox tbox) {
@@ -163,11 +159,9 @@ namespace KanjiConceptorC {
 			Font fnt = tbox.Font;
 			string st3 = "Font\t" + fnt.Name +"\t"+ fnt.Size +"\t"+ fnt.Style;
 			sw.Write( st3 + cmr );
-			string st4r = ""+ tbox.BackColor.R; string st4g = ""+ tbox.BackColor.G; string st4b = ""+ tbox.BackColor.B;
-			string st4 = "BColor\t" + st4r +"\t"+ st4g +"\t"+ st4b;
+			string st4 = "BColor\t" + tbox.BackColor.R +"\t"+ tbox.BackColor.G +"\t"+ tbox.BackColor.B;
 			sw.Write( st4 + cmr );
-			string st5r = ""+ tbox.ForeColor.R; string st5g = ""+ tbox.ForeColor.G; string st5b = ""+ tbox.ForeColor.B;
-			string st5 = "FColor\t" + st5r +"\t"+ st5g +"\t"+ st5b;
+			string st5 = "FColor\t" + tbox.ForeColor.R +"\t"+ tbox.ForeColor.G +"\t"+ tbox.ForeColor.B;
 			sw.Write( st5 + cmr );
 			sw.Close();
 			fs.Close();

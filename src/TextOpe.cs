@@ -74,7 +74,7 @@ namespace KanjiConceptorC {
 				}
 				if (sum == 0) continue;
 				for (int j=0; j<wo.gaiAry.Length; j++) {
-					wo.tfIDFs[ j ] = (double)( wo.gaiAry[ j ] ) / (double)sum;
+					wo.tfIDFs[ j ] = (double)wo.gaiAry[ j ] / sum;
 				}
 			}
 		}

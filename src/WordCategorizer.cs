@@ -376,8 +376,8 @@ namespace KanjiConceptorC
             double abnum = 0;
             for (int i = 0; i < bary.Length; i++)
             {
-                double av = (double)aary[i];
-                double bv = (double)bary[i];
+                double av = aary[i];
+                double bv = bary[i];
                 abnum += av * bv;
             }
 
@@ -385,8 +385,8 @@ namespace KanjiConceptorC
             double bSum = 0;
             for (int i = 0; i < aary.Length; i++)
             {
-                double av = (double)aary[i];
-                double bv = (double)bary[i];
+                double av = aary[i];
+                double bv = bary[i];
                 aSum += av * av;
                 bSum += bv * bv;
             }
@@ -401,16 +401,16 @@ namespace KanjiConceptorC
         private double calcCosSimilarity(int[] aary,int[] bary){
             double abnum = 0;
             for (int i = 0; i < bary.Length; i++) { 
-                double av = (double)aary[i];
-                double bv = (double)bary[i];
+                double av = aary[i];
+                double bv = bary[i];
                 abnum += av * bv;
             }
 
             double aSum = 0;
             double bSum = 0;
             for (int i = 0; i < aary.Length; i++) {
-                double av = (double)aary[i];
-                double bv = (double)bary[i];
+                double av = aary[i];
+                double bv = bary[i];
                 aSum += av * av;
                 bSum += bv * bv;
             }    

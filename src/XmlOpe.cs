@@ -195,13 +195,6 @@ namespace KanjiConceptorC
                 
             foreach (XmlNode nd1 in items)
             {
-                if (nd1.Attributes.Count > 0)
-                {
-                    for(int i = 0;i < nd1.Attributes.Count;i++){
-                        string attName = nd1.Attributes.Item(i).Name;
-                        string attValue = nd1.Attributes[attName].InnerText;
-                    }
-                }
                 tnode1 = new TreeNode(nd1.Name);
                 this.showTree(nd1.ChildNodes,0, tnode1);
             }
