@@ -107,7 +107,7 @@ namespace KanjiConceptorC
                 }
             }
 
-            //tflagがfalseの場合は、GBufferに書き込む
+            //toFileFlagがfalseの場合は、GBufferに書き込む
             if (this.toFileFlag == false)
             {
                 if(resultNoFlag == true)gBuffer.Append(wobj.id + "\t");
@@ -152,7 +152,7 @@ namespace KanjiConceptorC
             for (int i = 0; i < arys.Length; i++)
             {
                 char c = arys[i];
-                //漢字の範囲に含まれるとき、追加す
+                //漢字の範囲に含まれるとき、追加する
                 if (c >= 0x4e00 && c <= 0x9fbb)
                 {
                     if (kcsv.IndexOf(""+c) != -1)
@@ -301,7 +301,7 @@ namespace KanjiConceptorC
             //検索結果用ヘッダーを出力する。
             addToGBuffer(cobj,"類似値\r\n");
             if(statisticsFlag == true)addStatisticsInfo(cobj);
-            //取得して 語句の漢字を取得し、それら漢字を
+            //比較する語句の漢字を取得する
             string wordones = "";
             if (cobj.checkSide == 0) wordones = cobj.wordsR;
             else if (cobj.checkSide == 1) wordones = cobj.wordsL;

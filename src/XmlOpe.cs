@@ -17,7 +17,7 @@ namespace KanjiConceptorC
 
         private List<String> hinList = new List<string>();
         private List<String> gaiList = new List<string>();
-        //ツリーノード格納リストある
+        //検索で見つかったツリーノードのリスト
         private List<TreeNode> tnList = new List<TreeNode>();
 
         //漢字の概念と品詞の組み合わせのリスト
@@ -38,7 +38,7 @@ namespace KanjiConceptorC
             return this.tnList;
         }
 
-        //selectTree()を発令して、新しく取り出す
+        //selectTree()で見つかったノードを順に選択する
         public void nextSelection()
         {
             if (tnList.Count <= 0) return;
@@ -214,7 +214,7 @@ namespace KanjiConceptorC
                 TreeNode tnode2 = null;
 
                 if(nd2.HasChildNodes == true){
-                    //h遮光はタグの属性があり、そうでないタグについてはTreeNodeに追加しない
+                    //属性のあるタグは、hタグなら品詞の、gタグなら概念のリストに属性の値を加える
                     if (nd2.Attributes.Count > 0)
                     {
                         StringBuilder atstr = new StringBuilder();
@@ -236,7 +236,7 @@ namespace KanjiConceptorC
                         tnode2 = new TreeNode(nd2.Name + ":" + atstr.ToString());
                         tnode.Nodes.Add(tnode2);
                     }
-                    //漢字のリストに述語を検索するタグ、hリストとgリストを設定
+                    //属性の無いタグは漢字のリストで、直前のhタグ・gタグの番号と共にKanjiGroupにする
                     else
                     {
                         int hnum = this.hinList.Count -1;
@@ -267,7 +267,7 @@ namespace KanjiConceptorC
 
                 }
                 
-                //子ノードがあれば再起呼出して、グラフィックスに表示する
+                //子ノードがあれば再帰呼出して、ツリーに追加する
                 this.showTree(nd2.ChildNodes,++depth,tnode2);
                 depth--;
             }
