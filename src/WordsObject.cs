@@ -7,7 +7,7 @@ namespace KanjiConceptorC
         public string wordsL;
         public string wordsR;
         /// <summary>
-        /// Set by no code shown here.
+        /// No code in the program sets it.
         /// </summary>
         public double cossimValue;
         public int[] hinAry;
